@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace NorbeVel
+{
+    public partial class App : Application
+    {
+    }
+}
