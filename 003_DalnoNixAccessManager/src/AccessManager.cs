@@ -11,7 +11,16 @@ namespace DalnoNix.AccessManager
         Service,
         CmProduction,
         Common,
-        Unauthorized
+        Unauthorized,
+        // The program's levels, in ascending order of access: it compares them with <=.
+        AccessError,
+        AccessLowest,
+        None,
+        User,
+        Professional,
+        Factory,
+        Developer,
+        AccessHighest
     }
 
     public class AccessManager

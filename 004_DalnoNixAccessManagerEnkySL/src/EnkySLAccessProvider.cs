@@ -17,6 +17,13 @@ namespace DalnoNix.AccessManager.EnkySL {
         }
 
         /// <summary>
+        /// The high 32 bits of key are the developer id, the low 32 bits the product id.
+        /// </summary>
+        public EnkySLAccessProvider(ulong key) : this((uint)(key >> 32), (uint)key)
+        {
+        }
+
+        /// <summary>
         /// Returns the text stored at the start of the key's memory, or null on any failure.
         /// Failures are logged, never thrown.
         /// </summary>
