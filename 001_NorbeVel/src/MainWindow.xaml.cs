@@ -1673,7 +1673,13 @@ namespace NorbeVel
                 AccessManager.Providers.Add(new EnkySLAccessProvider(DevelopKey));
                 AccessManager.Providers.Add(new EnkyALAccessProvider(ProductKey, ServiceKey));
 
-                access = AccessManager.GetAccessLevel();
+                access = AccessManager.GetAccessLevel(new Dictionary<string, AccessLevel>
+                {
+                    { "Develop", AccessLevel.Developer },
+                    { "Produkt", AccessLevel.Factory },
+                    { "CmProd", AccessLevel.Factory },
+                    { "Service", AccessLevel.Professional }
+                }, AccessLevel.AccessLowest, AccessLevel.AccessError);
 
                 // AccessError and AccessLowest both count as no dongle and lead to the catch
                 // below, returning false.

@@ -3,7 +3,7 @@ using System.Windows.Media;
 using NorbeVel.Extensions;
 using NorbeVel.Resources;
 
-using static NorbeVel.Controls.ValueTypes;
+using NorbeVel.Controls.ValueTypes;
 
 namespace NorbeVel.Controls
 {

@@ -3,7 +3,7 @@ using NorbeVel.Resources;
 using System;
 using System.Windows.Controls;
 using System.Windows.Media;
-using static NorbeVel.Controls.ValueTypes;
+using NorbeVel.Controls.ValueTypes;
 
 namespace NorbeVel.Controls
 {

@@ -3,7 +3,7 @@ using NorbeVel.Resources;
 using NorbeVel.Util;
 using System;
 using System.Windows.Controls;
-using static NorbeVel.Controls.ValueTypes;
+using NorbeVel.Controls.ValueTypes;
 
 namespace NorbeVel.Controls
 {
