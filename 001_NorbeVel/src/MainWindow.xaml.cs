@@ -983,17 +983,17 @@ namespace NorbeVel
                     throw new FormatException("Maximum PWM can't be under the minimum PWM");
                 }
 
-                if (setter.Name == "Position X:" && setter.Value >= MaxDistX.Value)
+                if (setter.Title == "Position X" && setter.Value >= MaxDistX.Value)
                 {
                     throw new FormatException("Please, enter the value between 0 and " + MaxDistX.ValueBox2.Text);
                 }
 
-                if (setter.Name == "Position Y:" && setter.Value >= MaxDistY.Value)
+                if (setter.Title == "Position Y" && setter.Value >= MaxDistY.Value)
                 {
                     throw new FormatException("Please, enter the value between 0 and " + MaxDistY.ValueBox2.Text);
                 }
 
-                if (setter.Name == "Position Z:" && setter.Value >= MaxDistZ.Value)
+                if (setter.Title == "Position Z" && setter.Value >= MaxDistZ.Value)
                 {
                     throw new FormatException("Please, enter the value between 0 and " + MaxDistZ.ValueBox2.Text);
                 }
