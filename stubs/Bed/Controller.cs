@@ -38,37 +38,41 @@ namespace Bed
             var frame = new List<byte>();
             bool inFrame = false;
             bool escaped = false;
-            int c;
-            while ((c = stream.ReadByte()) >= 0)
+            var buffer = new byte[512];
+            int count;
+            while ((count = stream.Read(buffer, 0, buffer.Length)) > 0)
             {
-                if (c == MasterStartByte)
+                foreach (byte c in buffer.Take(count))
                 {
-                    frame.Clear();
-                    inFrame = true;
-                    escaped = false;
-                }
-                else if (!inFrame)
-                {
-                    continue;
-                }
-                else if (c == StopByte)
-                {
-                    inFrame = false;
-                    var reply = Answer(frame);
-                    if (reply != null)
+                    if (c == MasterStartByte)
                     {
-                        stream.Write(reply, 0, reply.Length);
-                        stream.Flush();
+                        frame.Clear();
+                        inFrame = true;
+                        escaped = false;
                     }
-                }
-                else if (c == MessageEscape)
-                {
-                    escaped = true;
-                }
-                else
-                {
-                    frame.Add((byte)(escaped ? c - MessageEscapeOffset : c));
-                    escaped = false;
+                    else if (!inFrame)
+                    {
+                        continue;
+                    }
+                    else if (c == StopByte)
+                    {
+                        inFrame = false;
+                        var reply = Answer(frame);
+                        if (reply != null)
+                        {
+                            stream.Write(reply, 0, reply.Length);
+                            stream.Flush();
+                        }
+                    }
+                    else if (c == MessageEscape)
+                    {
+                        escaped = true;
+                    }
+                    else
+                    {
+                        frame.Add((byte)(escaped ? c - MessageEscapeOffset : c));
+                        escaped = false;
+                    }
                 }
             }
         }

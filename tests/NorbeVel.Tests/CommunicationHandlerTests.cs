@@ -43,6 +43,28 @@ namespace NorbeVel.Tests
             _bedPort.Open();
             Task.Run(() => new Bed.Controller().Serve(_bedPort.BaseStream));
             ProgramPort = ptys[1];
+
+            // The process's first exchange pays for JIT and can pass the handler's 100 ms reply
+            // timeout, whose resend leaves a second reply behind: one exchange is made here, and
+            // what is left on the link is read away before the tests.
+            var warmUp = new CommunicationHandler();
+            warmUp.Connect(ProgramPort, 115200);
+            warmUp.Send(new MessageFrame(0xAF, 0, 1, new List<uint>())).Wait();
+            warmUp.Disconnect();
+            using (var drain = new SerialPort(ProgramPort, 115200) { ReadTimeout = 500 })
+            {
+                drain.Open();
+                try
+                {
+                    while (true)
+                    {
+                        drain.ReadByte();
+                    }
+                }
+                catch (TimeoutException)
+                {
+                }
+            }
         }
 
         public void Dispose()
