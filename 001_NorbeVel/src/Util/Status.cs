@@ -6,22 +6,18 @@ using NorbeVel.Resources;
 namespace NorbeVel.Util
 {
     /// <summary>
-    /// "OK" where no failure is set, else the names of the states whose bits the value holds.
+    /// "OK" where no failure is set, else the names of the states whose bits the value holds; a
+    /// state's bit is the bit of its value.
     /// </summary>
     internal static class StateNames
     {
-        public static string GetStatus<TState>(uint val, Func<TState, uint> mask) where TState : struct, Enum
+        public static string GetStatus<TState>(uint val) where TState : struct, Enum
         {
             List<string> failed = Enum.GetValues(typeof(TState)).Cast<TState>()
-                .Where(state => state.ToString() != "Count" && (val & mask(state)) != 0)
+                .Where(state => state.ToString() != "Count" && (val & (1U << Convert.ToInt32(state))) != 0)
                 .Select(state => state.ToString())
                 .ToList();
             return failed.Count == 0 ? "OK" : string.Join(", ", failed);
-        }
-
-        public static uint ByValue<TState>(TState state) where TState : struct, Enum
-        {
-            return 1U << Convert.ToInt32(state);
         }
     }
 
@@ -33,7 +29,7 @@ namespace NorbeVel.Util
         /// </summary>
         public static string GetStatus(uint val)
         {
-            return StateNames.GetStatus<PostStates>(val & Constants.MaskPostState, StateNames.ByValue);
+            return StateNames.GetStatus<PostStates>(val & Constants.MaskPostState);
         }
     }
 
@@ -41,7 +37,7 @@ namespace NorbeVel.Util
     {
         public static string GetStatus(uint val)
         {
-            return StateNames.GetStatus<SupervisorStates>(val, StateNames.ByValue);
+            return StateNames.GetStatus<SupervisorStates>(val);
         }
     }
 
@@ -49,7 +45,7 @@ namespace NorbeVel.Util
     {
         public static string GetStatus(uint val)
         {
-            return StateNames.GetStatus<InterlockStates>(val, StateNames.ByValue);
+            return StateNames.GetStatus<InterlockStates>(val);
         }
     }
 
@@ -57,7 +53,7 @@ namespace NorbeVel.Util
     {
         public static string GetStatus(uint val)
         {
-            return StateNames.GetStatus<ResetStates>(val, StateNames.ByValue);
+            return StateNames.GetStatus<ResetStates>(val);
         }
     }
 }
