@@ -7,7 +7,7 @@ namespace NorbeVel.Extensions
     public static class Extensions
     {
         /// <summary>
-        /// Every logical descendant of type T, depth first.
+        /// Every logical descendant of type T, depth first; a user control's own content is not searched.
         /// </summary>
         public static IEnumerable<T> FindLogicalChildren<T>(this DependencyObject parent) where T : DependencyObject
         {
@@ -21,6 +21,11 @@ namespace NorbeVel.Extensions
                 if (dependencyChild is T match)
                 {
                     yield return match;
+                }
+
+                if (dependencyChild is UserControl)
+                {
+                    continue;
                 }
 
                 foreach (T descendant in dependencyChild.FindLogicalChildren<T>())
