@@ -231,7 +231,6 @@ namespace NorbeVel
                 Settings.Default.Port = port;
                 Settings.Default.Baud = baud.ToString();
                 Settings.Default.Save();
-                Settings.Default.Upgrade(); // Update after Settings changes
                 Settings.Default.Reload(); // Reload Settings
             }
         }
@@ -724,6 +723,10 @@ namespace NorbeVel
                         MessageBoxImage.Hand);
                 }
             }
+            else
+            {
+                TabablzControl.IsEnabled = true;
+            }
         }
 
         private void ButtonSaveCalib_OnClick(object sender, RoutedEventArgs e)
@@ -822,6 +825,10 @@ namespace NorbeVel
                     AxisAdjPopup.IsOpen = false;
                 }
             }
+            else
+            {
+                TabablzControl.IsEnabled = true;
+            }
         }
 
         private async void ButtonSetZero_OnClick(object sender, RoutedEventArgs e)
@@ -906,13 +913,12 @@ namespace NorbeVel
             try
             {
                 // The toggle leaves the poll map while its write runs, so polling cannot flip it
-                // back to the old register value. It is put back after the write.
-                _toggle[(byte) toggle.Register].Remove(toggle);
+                // back to the old register value. It is put back after the write, even a failed
+                // one. The poll thread copies the list under the same lock.
+                lock (_toggle) _toggle[(byte) toggle.Register].Remove(toggle);
                 await WaitForStorage();
                 // Changes only this toggle's bit; the other bits of the register are kept.
                 await WriteBit(toggle.Register, toggle.RegisterBit, true);
-
-                _toggle[(byte) toggle.Register].Add(toggle);
             }
             catch (TimeoutException)
             {
@@ -924,6 +930,10 @@ namespace NorbeVel
                 MessageBox.Show("Something went wrong, Please try again",
                     toggle.Title + "Error");
             }
+            finally
+            {
+                lock (_toggle) _toggle[(byte) toggle.Register].Add(toggle);
+            }
         }
 
         private async void ToggleEvent_onUncheck(object sender, RoutedEventArgs e)
@@ -932,12 +942,10 @@ namespace NorbeVel
 
             try
             {
-                _toggle[(byte) toggle.Register].Remove(toggle);
+                lock (_toggle) _toggle[(byte) toggle.Register].Remove(toggle);
                 await WaitForStorage();
 
                 await WriteBit(toggle.Register, toggle.RegisterBit, false);
-
-                _toggle[(byte) toggle.Register].Add(toggle);
             }
             catch (TimeoutException)
             {
@@ -948,6 +956,10 @@ namespace NorbeVel
             {
                 MessageBox.Show("Something went wrong, Please try again",
                     toggle.Title + "Error");
+            }
+            finally
+            {
+                lock (_toggle) _toggle[(byte) toggle.Register].Add(toggle);
             }
         }
 
@@ -1080,7 +1092,7 @@ namespace NorbeVel
                 {
                     MessageBox.Show("Connection lost! Please, check the connection cable.", "Error", MessageBoxButton.OK,
                         MessageBoxImage.Error);
-                    DisconnectButton_OnClick(sender, new RoutedEventArgs());
+                    Dispatcher.Invoke(() => DisconnectButton_OnClick(sender, new RoutedEventArgs()));
                 }
             }
             catch (TimeoutException)
@@ -1095,7 +1107,6 @@ namespace NorbeVel
                 {
                     MessageBox.Show("Error sending package" + exception?.ToString(), "Error",
                         MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                    throw;
                 }
             }
             finally
@@ -1419,7 +1430,9 @@ namespace NorbeVel
                 {
                     if (_toggle.ContainsKey((byte) (reg + i)))
                     {
-                        foreach (ToggleSwControl toggleSw in _toggle[(byte) (reg + i)])
+                        ToggleSwControl[] toggles;
+                        lock (_toggle) toggles = _toggle[(byte) (reg + i)].ToArray();
+                        foreach (ToggleSwControl toggleSw in toggles)
                         {
                             toggleSw.Value = frame.Payload[i];
                         }
@@ -1630,7 +1643,7 @@ namespace NorbeVel
             sfd.FileName = lscSn;
 
             sfd.DefaultExt = ".pdf";
-            sfd.Filter = "PDF (*.pdf)|.pdf";
+            sfd.Filter = "PDF (*.pdf)|*.pdf";
             if (sfd.ShowDialog(this) == true)
             {
                 string path2 = sfd.FileName;
@@ -1825,7 +1838,6 @@ namespace NorbeVel
             catch (Exception exception)
             {
                 await DialogManager.ShowMessageAsync(this, "Error", "Error by sending" + exception?.ToString());
-                throw;
             }
         }
 
@@ -1855,7 +1867,7 @@ namespace NorbeVel
 
             // The serial number always takes five words, so up to 20 characters. Empty text yields
             // five zero words.
-            while (!(serializedData.Count == 5))
+            while (serializedData.Count < 5)
             {
                 serializedData.Add(0);
             }

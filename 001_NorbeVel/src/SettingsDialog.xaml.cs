@@ -77,12 +77,14 @@ namespace NorbeVel
             }
             else
             {
+                // Upgrade first, so the previous version's values never replace the ones set
+                // here.
+                Settings.Default.Upgrade();
                 Settings.Default.Port = CboPorts.SelectedValue.ToString();
                 Settings.Default.Baud = CboBaud.SelectedValue.ToString();
                 Settings.Default.StoragePath = StorTextBox.Text;
                 Settings.Default.AutoPort = AutoCheckBox.IsChecked.GetValueOrDefault();
                 Settings.Default.Save();
-                Settings.Default.Upgrade();
                 Settings.Default.Reload();
                 DialogResult = true;
             }

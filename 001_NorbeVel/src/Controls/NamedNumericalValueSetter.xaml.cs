@@ -32,8 +32,11 @@ namespace NorbeVel.Controls
 		public decimal Value
 		{
 			// This returns the text in the box, not _value, so user edits are included. The text
-			// must parse as an invariant-culture decimal.
-			get => decimal.Parse(ValueBox2.Text, CultureInfo.InvariantCulture);
+			// must parse as an invariant-culture decimal, or in Hexadecimal format as hex with an
+			// optional 0x prefix.
+			get => Format == FormatTypes.Hexadecimal
+				? Convert.ToUInt32(ValueBox2.Text, 16)
+				: decimal.Parse(ValueBox2.Text, CultureInfo.InvariantCulture);
 			set
 			{
 				// A decimal-to-uint cast truncates the fraction and throws OverflowException for

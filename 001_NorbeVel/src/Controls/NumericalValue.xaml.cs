@@ -4,6 +4,7 @@ using System;
 using System.Windows.Controls;
 using System.Windows.Media;
 using NorbeVel.Controls.ValueTypes;
+using NorbeVel.Util;
 
 namespace NorbeVel.Controls
 {
@@ -94,7 +95,10 @@ namespace NorbeVel.Controls
                     }
                     break;
                 case FormatTypes.Date:
-                    ret = string.Format("{0:#.#.#.#}", val);
+                    // Decoded as RegisterTextBlock shows it: day.month.year | hour:minute.
+                    ret = $"{DateTransform.GetDateBits(val, 17, 20)}.{DateTransform.GetDateBits(val, 22, 24)}."
+                        + $"{DateTransform.GetDateBits(val, 26, 30)} | {DateTransform.GetDateBits(val, 12, 15)}:"
+                        + $"{DateTransform.GetDateBits(val, 6, 10)}";
                     break;
                 case FormatTypes.HexDecMix:
                     // The high half is shown in hex and the low half in decimal: 0x00120034 shows

@@ -3,6 +3,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using NorbeVel.Controls.ValueTypes;
+using NorbeVel.Util;
 
 namespace NorbeVel.Controls
 {
@@ -62,7 +63,10 @@ namespace NorbeVel.Controls
                     }
                     break;
                 case FormatTypes.Date:
-                    s = $"{val:#.#.#.#}";
+                    // Decoded as RegisterTextBlock shows it: day.month.year | hour:minute.
+                    s = $"{DateTransform.GetDateBits(val, 17, 20)}.{DateTransform.GetDateBits(val, 22, 24)}."
+                        + $"{DateTransform.GetDateBits(val, 26, 30)} | {DateTransform.GetDateBits(val, 12, 15)}:"
+                        + $"{DateTransform.GetDateBits(val, 6, 10)}";
                     break;
                 case FormatTypes.HexDecMix:
                     // The high word is shown in hex and the low word in decimal, so 0x00120034
