@@ -43,7 +43,7 @@ namespace BusProtocol
         /// <summary>
         /// Size of the read buffer, so one read takes up to 512 bytes.
         /// </summary>
-        private const int BufSizeMask = 0x200;
+        private const int BufSize = 0x200;
 
         public async Task<MessageFrame> Send(MessageFrame msg)
         {
@@ -141,7 +141,7 @@ namespace BusProtocol
         /// </summary>
         private async Task<MessageFrame> ReceiveFrame()
         {
-            var rxBuf = new byte[BufSizeMask];
+            var rxBuf = new byte[BufSize];
             int rxBytes = 0;
             var state = RxStates.Idle;
             var rxByteList = new List<byte>();

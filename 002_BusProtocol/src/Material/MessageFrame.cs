@@ -89,10 +89,10 @@ namespace BusProtocol.Material
                 throw new FormatException("Data lenght must be divisible by 4");
             }
             var returnFrame = new MessageFrame();
-            returnFrame.Address = (byte)((uint)(data[0] & 0x000000FF));
-            returnFrame.Register = (byte)((uint)((data[0] & 0x0000FF00) >> 8));
-            returnFrame.TxCount = (byte)((uint)(data[0] & 0xFF0000) >> 16);
-            returnFrame.RxCount = (byte)((uint)(data[0] & 0xFF000000) >> 24);
+            returnFrame.Address = (byte)(data[0] & 0x000000FF);
+            returnFrame.Register = (byte)((data[0] & 0x0000FF00) >> 8);
+            returnFrame.TxCount = (byte)((data[0] & 0xFF0000) >> 16);
+            returnFrame.RxCount = (byte)((data[0] & 0xFF000000) >> 24);
             returnFrame.Payload = data.Skip(1).ToList();
             return returnFrame;
         }
