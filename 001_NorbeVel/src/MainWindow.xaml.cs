@@ -39,12 +39,9 @@ namespace NorbeVel
         /// Bus address of the M3 controller; every register read and write in this window goes to
         /// it.
         /// </summary>
-        private const int M3Address = 0xAF;
+        private const int M3Address = (int) BusModules.M3;
 
         private const int PartOneFirstReg = 0x01;
-        /// <summary>
-        /// Also used as a register address in polling and as a progress-bar key.
-        /// </summary>
         private const int PartOneRegNumber = 0x0B;
         /// <summary>
         /// Also used as bit index 31 in CanStartWrite.
@@ -85,8 +82,8 @@ namespace NorbeVel
         private uint _moduleId = 0;
 
         /// <summary>
-        /// Length of the poll block starting at PartTwoFirstReg. Word 69 and all control offsets
-        /// must be below it.
+        /// Length of the poll block starting at PartTwoFirstReg. The REG_M3_STATUS_POST_STEP word and
+        /// all control offsets must be below it.
         /// </summary>
         private readonly int _partTwoRegNumber = 0x84; //132
 
@@ -333,7 +330,7 @@ namespace NorbeVel
 
                     //Tunnel Receive
                     MessageFrame tunnelMsgUm1 = new MessageFrame(
-                        33,
+                        (byte) BusModules.Um1,
                         PartOneFirstReg,
                         PartOneRegNumber,
                         new List<uint>());
@@ -344,7 +341,7 @@ namespace NorbeVel
                     HandleTunnelData(receivedTunnelUm1);
 
                     MessageFrame tunnelMsgUm2 = new MessageFrame(
-                        34,
+                        (byte) BusModules.Um2,
                         PartOneFirstReg,
                         PartOneRegNumber,
                         new List<uint>());
@@ -353,7 +350,7 @@ namespace NorbeVel
                     HandleTunnelData(receivedTunnelUm2);
 
                     MessageFrame tunnelMsgUm3 = new MessageFrame(
-                        35,
+                        (byte) BusModules.Um3,
                         PartOneFirstReg,
                         PartOneRegNumber,
                         new List<uint>());
@@ -362,7 +359,7 @@ namespace NorbeVel
                     HandleTunnelData(receivedTunnelUm3);
 
                     MessageFrame tunnelMsgUm4 = new MessageFrame(
-                        36,
+                        (byte) BusModules.Um4,
                         PartOneFirstReg,
                         PartOneRegNumber,
                         new List<uint>());
@@ -372,7 +369,7 @@ namespace NorbeVel
 
                     //Tunnel Sort out new Modules
                     MessageFrame tunnelMsgApm1 = new MessageFrame(
-                        17,
+                        (byte) BusModules.Apm200X,
                         PartOneFirstReg,
                         PartOneRegNumber,
                         new List<uint>());
@@ -381,7 +378,7 @@ namespace NorbeVel
                     HandleTunnelData(receivedTunnelApm1);
 
                     MessageFrame tunnelMsgApm2 = new MessageFrame(
-                        18,
+                        (byte) BusModules.Apm200Z,
                         PartOneFirstReg,
                         PartOneRegNumber,
                         new List<uint>());
@@ -390,7 +387,7 @@ namespace NorbeVel
                     HandleTunnelData(receivedTunnelApm2);
 
                     MessageFrame tunnelMsgApm3 = new MessageFrame(
-                        21,
+                        (byte) BusModules.Apm300Y,
                         PartOneFirstReg,
                         PartOneRegNumber,
                         new List<uint>());
@@ -602,7 +599,7 @@ namespace NorbeVel
 
             // The start word goes to REG_M3_FACTORY_FUNCS, and bit 0 of the echo must be set for
             // the workflow to proceed.
-            calibActive = await WriteRegister(calibRegister, _maskJoyCalibStart, 1);
+            calibActive = await WriteRegister(calibRegister, _maskJoyCalibStart, Constants.MaskJoyCalib);
 
             if (calibActive)
             {
@@ -637,7 +634,8 @@ namespace NorbeVel
                     {
                         // The zero position must lie within 100 counts of 2048, that is
                         // 1948..2148, on all three axes.
-                        if (_joyData.GetCurrent(i) > 2148 || _joyData.GetCurrent(i) < 1948)
+                        if (_joyData.GetCurrent(i) > Constants.JoyZeroDefault + Constants.JoyZeroRange
+                            || _joyData.GetCurrent(i) < Constants.JoyZeroDefault - Constants.JoyZeroRange)
                         {
                             contin = false;
 
@@ -676,10 +674,10 @@ namespace NorbeVel
                     {
                         // Accepted raw extremes are a minimum of 301..499 and a maximum of
                         // 3486..3884 on every axis.
-                        contin &= _joyData.GetMin(i) < 500;
-                        contin &= _joyData.GetMin(i) > 300;
-                        contin &= _joyData.GetMax(i) < 3885;
-                        contin &= _joyData.GetMax(i) > 3485;
+                        contin &= _joyData.GetMin(i) < Constants.JoyMinDefault + Constants.JoyMinRange;
+                        contin &= _joyData.GetMin(i) > Constants.JoyMinDefault - Constants.JoyMinRange;
+                        contin &= _joyData.GetMax(i) < Constants.JoyMaxDefault + Constants.JoyMaxRange;
+                        contin &= _joyData.GetMax(i) > Constants.JoyMaxDefault - Constants.JoyMaxRange;
                     }
 
                     if (contin)
@@ -687,18 +685,18 @@ namespace NorbeVel
                         // A margin of 50 counts is stored inside each extreme. For example, a seen
                         // minimum of 400 is written as 450, and a maximum of 3700 as 3650.
                         succsess &= await WriteRegister(BusRegisters.REG_M3_JOY_MIN_X,
-                            _joyData.GetMin(Axis.X) + 50);
+                            _joyData.GetMin(Axis.X) + Constants.JoyOffset);
                         succsess &= await WriteRegister(BusRegisters.REG_M3_JOY_MIN_Y,
-                            _joyData.GetMin(Axis.Y) + 50);
+                            _joyData.GetMin(Axis.Y) + Constants.JoyOffset);
                         succsess &= await WriteRegister(BusRegisters.REG_M3_JOY_MIN_Z,
-                            _joyData.GetMin(Axis.Z) + 50);
+                            _joyData.GetMin(Axis.Z) + Constants.JoyOffset);
 
                         succsess &= await WriteRegister(BusRegisters.REG_M3_JOY_MAX_X,
-                            _joyData.GetMax(Axis.X) - 50);
+                            _joyData.GetMax(Axis.X) - Constants.JoyOffset);
                         succsess &= await WriteRegister(BusRegisters.REG_M3_JOY_MAX_Y,
-                            _joyData.GetMax(Axis.Y) - 50);
+                            _joyData.GetMax(Axis.Y) - Constants.JoyOffset);
                         succsess &= await WriteRegister(BusRegisters.REG_M3_JOY_MAX_Z,
-                            _joyData.GetMax(Axis.Z) - 50);
+                            _joyData.GetMax(Axis.Z) - Constants.JoyOffset);
                     }
                     else
                     {
@@ -712,7 +710,7 @@ namespace NorbeVel
                 // The stop word is written on every path, including cancel and invalid values. If
                 // bit 0 is still set in the echo, calibration did not end, and this is reported as
                 // a failure.
-                calibActive = await WriteRegister(calibRegister, _maskJoyCalibStop, 1);
+                calibActive = await WriteRegister(calibRegister, _maskJoyCalibStop, Constants.MaskJoyCalib);
 
                 TabablzControl.IsEnabled = true;
                 JoyCalibPopup.IsOpen = false;
@@ -786,7 +784,7 @@ namespace NorbeVel
             BusRegisters adjRegister = BusRegisters.REG_M3_FACTORY_FUNCS;
             bool adjActive = false;
 
-            adjActive = await WriteRegister(adjRegister, _maskIgnoreApmStart, 2);
+            adjActive = await WriteRegister(adjRegister, _maskIgnoreApmStart, Constants.MaskIgnoreApm);
 
             if (adjActive)
             {
@@ -817,7 +815,7 @@ namespace NorbeVel
 
                 // The stop word is written after both stages, and the popup closes only if the
                 // echo no longer has bit 1 set.
-                adjActive = await WriteRegister(adjRegister, _maskIgnoreApmStop, 2);
+                adjActive = await WriteRegister(adjRegister, _maskIgnoreApmStop, Constants.MaskIgnoreApm);
 
                 if (!adjActive)
                 {
@@ -881,7 +879,7 @@ namespace NorbeVel
         {
             // Completes the awaited stage with true, so the workflow moves on to its next step.
             bool adjActive =
-                await WriteRegister(BusRegisters.REG_M3_FACTORY_FUNCS, _maskIgnoreApmStop, 2);
+                await WriteRegister(BusRegisters.REG_M3_FACTORY_FUNCS, _maskIgnoreApmStop, Constants.MaskIgnoreApm);
 
             if (!adjActive)
             {
@@ -1037,7 +1035,7 @@ namespace NorbeVel
             // This runs on a timer thread. The timer does not auto-reset and is re-armed in
             // finally, so polls never overlap; the next one starts 200 ms after this one ends.
             // Each tick reads, for Ligi modules, two single registers, then the 132-register block
-            // from PartTwoFirstReg, then register PartOneRegNumber alone.
+            // from PartTwoFirstReg, then REG_COMMON_POST_STATUS alone.
             try
             {
                 if (_moduleId == _ligiId)
@@ -1045,7 +1043,7 @@ namespace NorbeVel
                     //Get Ligi Counters
                     MessageFrame msg3 = new MessageFrame(
                         M3Address,
-                        105,
+                        (byte) BusRegisters.REG_M3_BUTTONS_UM_IL,
                         1,
                         new List<uint>());
 
@@ -1054,7 +1052,7 @@ namespace NorbeVel
 
                     MessageFrame msg4 = new MessageFrame(
                         M3Address,
-                        106,
+                        (byte) BusRegisters.REG_M3_INPUT_MODE,
                         1,
                         new List<uint>());
 
@@ -1071,10 +1069,9 @@ namespace NorbeVel
                 MessageFrame received = await _comm.Send(msg2);
                 HandleRegisterData(received);
 
-                // PartOneRegNumber serves here as a register address, not as a count.
                 MessageFrame msg1 = new MessageFrame(
                     M3Address,
-                    PartOneRegNumber,
+                    (byte) BusRegisters.REG_COMMON_POST_STATUS,
                     1,
                     new List<uint>());
 
@@ -1401,24 +1398,24 @@ namespace NorbeVel
                 ZSlider.SetSlider(zPos, zMax);
 
                 // start postprocess
-                int postReg = 69;
+                int postReg = (int) BusRegisters.REG_M3_STATUS_POST_STEP - PartTwoFirstReg;
 
 
                 Dispatcher?.Invoke(new Action(() =>
                 {
-                    // Word 69 of the poll block holds two 16-bit halves. The high half is the
+                    // The REG_M3_STATUS_POST_STEP word holds two 16-bit halves. The high half is the
                     // total step count and the low half is the zero-based current step, shown plus
                     // one. For example, 0x000A0003 gives Maximum 10 and Value 4.
-                    PostProgress.Maximum = (frame.Payload[postReg] & 0xFFFF0000) >> 16;
-                    PostProgress.Value = (frame.Payload[postReg] & 0x0000FFFF) + 1;
+                    PostProgress.Maximum = (frame.Payload[postReg] & Constants.MaskPostTotal) >> 16;
+                    PostProgress.Value = (frame.Payload[postReg] & Constants.MaskPostState) + 1;
                     PostCountLabel.Content = PostProgress.Value.ToString(CultureInfo.InvariantCulture);
                     PostTotalLabel.Content = PostProgress.Maximum.ToString(CultureInfo.InvariantCulture);
 
-                    // This expects a ProgressBarControl list under key PartOneRegNumber. Without
-                    // one, the lookup throws KeyNotFoundException inside Invoke.
-                    foreach (ProgressBarControl pg in _progress[PartOneRegNumber])
+                    // This expects a ProgressBarControl list under key REG_COMMON_POST_STATUS.
+                    // Without one, the lookup throws KeyNotFoundException inside Invoke.
+                    foreach (ProgressBarControl pg in _progress[(byte) BusRegisters.REG_COMMON_POST_STATUS])
                     {
-                        pg.Step = frame.Payload[postReg] & 0x0000FFFF;
+                        pg.Step = frame.Payload[postReg] & Constants.MaskPostState;
                     }
                 }));
 
@@ -1524,7 +1521,7 @@ namespace NorbeVel
         private void SetTimer()
         {
             // Delay in milliseconds between the end of one poll and the start of the next.
-            const int requestTimeout = 200;
+            const int requestTimeout = Constants.SamplTimeout;
 
             if (requestTimeout == 0 || _disconected)
             {
@@ -1819,14 +1816,14 @@ namespace NorbeVel
                 return;
             }
 
-            // The reset request is three fixed four-character words written to register 0. The
-            // reply content is not checked; any reply counts as success.
+            // The reset request is three fixed four-character words written to REG_COMMON_RESET.
+            // The reply content is not checked; any reply counts as success.
             List<uint> payload = new List<uint>() { _factDefMagic1, _factDefMagic2, _factDefMagic3 };
 
             try
             {
                 MessageFrame writeMsg = new MessageFrame(M3Address,
-                    0,
+                    (byte) BusRegisters.REG_COMMON_RESET,
                     1,
                     payload);
 
@@ -1855,19 +1852,19 @@ namespace NorbeVel
             List<byte> arrayText = Encoding.ASCII.GetBytes(text).ToList();
             List<uint> serializedData = new List<uint>();
 
-            while (arrayText.Count % 4 != 0)
+            while (arrayText.Count % Constants.SizeOfWord != 0)
             {
                 arrayText.Add(0);
             }
 
-            for (int i = 0; i < arrayText.Count; i += 4)
+            for (int i = 0; i < arrayText.Count; i += Constants.SizeOfWord)
             {
-                serializedData.Add(BitConverter.ToUInt32(arrayText.Skip(i).Take(4).ToArray(), 0));
+                serializedData.Add(BitConverter.ToUInt32(arrayText.Skip(i).Take(Constants.SizeOfWord).ToArray(), 0));
             }
 
             // The serial number always takes five words, so up to 20 characters. Empty text yields
             // five zero words.
-            while (serializedData.Count < 5)
+            while (serializedData.Count < Constants.NumberOfParts)
             {
                 serializedData.Add(0);
             }
@@ -1894,7 +1891,7 @@ namespace NorbeVel
             manufacturingDate |= (uint) date.Month << 22;
             // The year is stored as an offset from 2000 in six bits, so only years 2000 to 2063
             // fit the field.
-            manufacturingDate |= (uint) (date.Year - 2000) << 26;
+            manufacturingDate |= (uint) (date.Year - Constants.ManYearOffset) << 26;
             serializedData.Add(manufacturingDate);
 
             return serializedData;

@@ -78,15 +78,15 @@ namespace NorbeVel.Controls
             switch (axis)
             {
                 case ValueTypes.Axis.X:
-                    flag = (direct & 1U) !=0;
+                    flag = (direct & Constants.MaskInvertJoyX) !=0;
                     XAxis = flag ? -coordinate : coordinate;
                     break;
                 case ValueTypes.Axis.Y:
-                    flag = (direct & 2U) != 0;
+                    flag = (direct & Constants.MaskInvertJoyY) != 0;
                     YAxis = flag ? -coordinate : coordinate;
                     break;
                 case ValueTypes.Axis.Z:
-                    flag = (direct & 4U) != 0;
+                    flag = (direct & Constants.MaskInvertJoyZ) != 0;
                     ZAxis = flag? - coordinate : coordinate;
                     break;
                 default: 

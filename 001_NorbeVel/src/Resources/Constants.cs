@@ -193,9 +193,9 @@ namespace NorbeVel.Resources
 		public const uint JoyOffset = 50;
 
 		/// <summary>
-		/// Manufacturing year mask
+		/// Manufacturing year offset
 		/// </summary>
-		public const uint ManYearMask = 2000;
+		public const uint ManYearOffset = 2000;
 
 		/// <summary>
 		/// Size of an I2ß word
