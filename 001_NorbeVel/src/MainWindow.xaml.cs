@@ -123,7 +123,6 @@ namespace NorbeVel
             _leds = new Dictionary<byte, List<Led>>();
             _progress = new Dictionary<byte, List<ProgressBarControl>>();
             _modules = new Dictionary<byte, ModulControl>();
-            _progress = new Dictionary<byte, List<ProgressBarControl>>();
         }
     
         /// <summary>
@@ -595,11 +594,10 @@ namespace NorbeVel
             TabablzControl.IsEnabled = false;
 
             BusRegisters calibRegister = BusRegisters.REG_M3_FACTORY_FUNCS;
-            bool calibActive = false;
 
             // The start word goes to REG_M3_FACTORY_FUNCS, and bit 0 of the echo must be set for
             // the workflow to proceed.
-            calibActive = await WriteRegister(calibRegister, _maskJoyCalibStart, Constants.MaskJoyCalib);
+            bool calibActive = await WriteRegister(calibRegister, _maskJoyCalibStart, Constants.MaskJoyCalib);
 
             if (calibActive)
             {
@@ -782,9 +780,8 @@ namespace NorbeVel
             }
 
             BusRegisters adjRegister = BusRegisters.REG_M3_FACTORY_FUNCS;
-            bool adjActive = false;
 
-            adjActive = await WriteRegister(adjRegister, _maskIgnoreApmStart, Constants.MaskIgnoreApm);
+            bool adjActive = await WriteRegister(adjRegister, _maskIgnoreApmStart, Constants.MaskIgnoreApm);
 
             if (adjActive)
             {
@@ -1102,7 +1099,7 @@ namespace NorbeVel
             {
                 if (!_disconected)
                 {
-                    MessageBox.Show("Error sending package" + exception?.ToString(), "Error",
+                    MessageBox.Show("Error sending package" + exception, "Error",
                         MessageBoxButton.OK, MessageBoxImage.Exclamation);
                 }
             }
@@ -1195,12 +1192,10 @@ namespace NorbeVel
 
                 if (set)
                 {
-                    newPayload.Clear();
                     newPayload.Add(receivedStat.Payload[0] | (uint)(1 << bit));
                 }
                 else
                 {
-                    newPayload.Clear();
                     newPayload.Add(receivedStat.Payload[0] & ~(uint)(1 << bit));
                 }
 
@@ -1562,7 +1557,7 @@ namespace NorbeVel
             // reads RxCount + 1 words from the header and rebuilds a frame from them.
             BusRegisters header = BusRegisters.REG_M3_TUNNEL_HEADER;
 
-            await WaitForReady(System.TimeSpan.FromMilliseconds(0));
+            await WaitForReady(TimeSpan.Zero);
 
             await _comm.Send(new MessageFrame(M3Address,
                 (byte)header,
@@ -1621,7 +1616,7 @@ namespace NorbeVel
                                                     + modControl.Sn3Block.TextBlock.Text + modControl.Sn4Block.TextBlock.Text +
                                                     modControl.Sn5Block.TextBlock.Text);
                 modDictionary.Add("mManufacturing_Date", modControl.DateBlock.TextBlock.Text);
-                modDictionary.Add("mBus_Addr", $"0x{modControl.Address.GetHashCode():X2}");
+                modDictionary.Add("mBus_Addr", $"0x{(uint) modControl.Address:X2}");
                 modules.Add(modDictionary);
             }
 
@@ -1828,13 +1823,13 @@ namespace NorbeVel
                     payload);
 
                 await WaitForStorage();
-                MessageFrame received = await _comm.Send(writeMsg);
+                await _comm.Send(writeMsg);
                 
                 await DialogManager.ShowMessageAsync(this, "Information", "Succesfully reseted to default settings");
             }
             catch (Exception exception)
             {
-                await DialogManager.ShowMessageAsync(this, "Error", "Error by sending" + exception?.ToString());
+                await DialogManager.ShowMessageAsync(this, "Error", "Error by sending" + exception);
             }
         }
 

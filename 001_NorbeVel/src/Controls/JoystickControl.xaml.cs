@@ -121,7 +121,7 @@ namespace NorbeVel.Controls
                 // queued.
                 ControllerCanvas.Dispatcher.Invoke(new Action(() => Canvas.SetLeft(ControllerCanvas, XAxis)));
                 ControllerCanvas.Dispatcher.Invoke(new Action(() => Canvas.SetTop(ControllerCanvas, YAxis)));
-                ControllerCanvas.Dispatcher.Invoke(() => { return ControllerCanvas.RenderTransform = new RotateTransform(ZAxis); });
+                ControllerCanvas.Dispatcher.Invoke(() => ControllerCanvas.RenderTransform = new RotateTransform(ZAxis));
             }
             
         }
