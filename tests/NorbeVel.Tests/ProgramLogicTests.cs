@@ -48,7 +48,7 @@ namespace NorbeVel.Tests
             // Packed as MainWindow.GetManDate packs 31.12.2063 23:59:58, every field at its widest.
             uint packed = 58u | 59u << 6 | 23u << 12 | 31u << 17 | 12u << 22 | (2063u - 2000) << 26;
 
-            // The fields as RegisterTextBlock's Date format asks for them.
+            // The fields as GetDateText asks for them, and the seconds.
             Assert.Equal(58, DateTransform.GetDateBits(packed, 0, 4));
             Assert.Equal(59, DateTransform.GetDateBits(packed, 6, 10));
             Assert.Equal(23, DateTransform.GetDateBits(packed, 12, 15));

@@ -95,10 +95,7 @@ namespace NorbeVel.Controls
                     }
                     break;
                 case FormatTypes.Date:
-                    // Decoded as RegisterTextBlock shows it: day.month.year | hour:minute.
-                    ret = $"{DateTransform.GetDateBits(val, 17, 20)}.{DateTransform.GetDateBits(val, 22, 24)}."
-                        + $"{DateTransform.GetDateBits(val, 26, 30)} | {DateTransform.GetDateBits(val, 12, 15)}:"
-                        + $"{DateTransform.GetDateBits(val, 6, 10)}";
+                    ret = DateTransform.GetDateText(val);
                     break;
                 case FormatTypes.HexDecMix:
                     // The high half is shown in hex and the low half in decimal: 0x00120034 shows

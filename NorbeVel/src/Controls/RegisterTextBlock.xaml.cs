@@ -117,14 +117,7 @@ namespace NorbeVel.Controls
                     }
                     else
                     {
-                        int sec = DateTransform.GetDateBits(val, 0, 4);
-                        int min = DateTransform.GetDateBits(val, 6, 10);
-                        int hour = DateTransform.GetDateBits(val, 12, 15);
-                        int day = DateTransform.GetDateBits(val, 17, 20);
-                        int month = DateTransform.GetDateBits(val, 22, 24);
-                        int year = DateTransform.GetDateBits(val, 26, 30);
-                        // Fields are printed unpadded, so 9:05 shows as "9:5".
-                        ret = $"{day}.{month}.{year} | {hour}:{min}";
+                        ret = DateTransform.GetDateText(val);
                     }                    
                     break;
                 case FormatTypes.Post:

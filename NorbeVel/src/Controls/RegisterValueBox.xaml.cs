@@ -63,10 +63,7 @@ namespace NorbeVel.Controls
                     }
                     break;
                 case FormatTypes.Date:
-                    // Decoded as RegisterTextBlock shows it: day.month.year | hour:minute.
-                    s = $"{DateTransform.GetDateBits(val, 17, 20)}.{DateTransform.GetDateBits(val, 22, 24)}."
-                        + $"{DateTransform.GetDateBits(val, 26, 30)} | {DateTransform.GetDateBits(val, 12, 15)}:"
-                        + $"{DateTransform.GetDateBits(val, 6, 10)}";
+                    s = DateTransform.GetDateText(val);
                     break;
                 case FormatTypes.HexDecMix:
                     // The high word is shown in hex and the low word in decimal, so 0x00120034
